@@ -31,7 +31,7 @@ namespace Mono.WebKit
             page = this;
             this.browser = browser;
             Url = url;
-            Text = Regex.Replace(WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", "\n")), @"\s*\n\s*", "\n").Trim();
+            Text = Regex.Replace(Strip(html, "\n"), @"\s*\n\s*", "\n").Trim();
             Element form = null;
             foreach (Match tag in TagPattern.Matches(html))
             {
@@ -50,7 +50,7 @@ namespace Mono.WebKit
                 int start = tag.Index + tag.Length;
                 int end = html.IndexOf("</" + name, start, StringComparison.OrdinalIgnoreCase);
                 string text = name == "input" ? (attributes.ContainsKey("value") ? attributes["value"] : "")
-                    : end < 0 ? "" : Strip(html.Substring(start, end - start));
+                    : end < 0 ? "" : Strip(html.Substring(start, end - start), "");
                 Element element = new Element(this, name, attributes, form, text);
                 elements.Add(element);
                 if (name == "form")
@@ -61,15 +61,24 @@ namespace Mono.WebKit
             }
         }
 
-        private static string Strip(string html)
+        /// <summary>The text of the HTML, each tag replaced by the separator.</summary>
+        private static string Strip(string html, string separator)
         {
-            return WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", ""));
+            return WebUtility.HtmlDecode(Regex.Replace(html, "<[^>]*>", separator));
         }
 
-        internal IEnumerable<Element> FieldsOf(Element form)
+        /// <summary>
+        /// Posts the named fields of a form, urlencoded UTF-8, to its action resolved against this
+        /// page's URL.
+        /// </summary>
+        private void Submit(Element form)
         {
-            return elements.Where(e => e.Form == form && e.GetAttribute("name") != null
-                && (e.TagName == "TEXTAREA" || e.TagName == "INPUT" && e.GetAttribute("type") != "submit"));
+            string action = new Uri(new Uri(Url), form.GetAttribute("action") ?? "").ToString();
+            string body = string.Join("&", elements
+                .Where(e => e.Form == form && e.GetAttribute("name") != null
+                    && (e.TagName == "TEXTAREA" || e.TagName == "INPUT" && e.GetAttribute("type") != "submit"))
+                .Select(e => Uri.EscapeDataString(e.GetAttribute("name")) + "=" + Uri.EscapeDataString(e.InnerText)));
+            browser.Post(action, body);
         }
 
         public IElement GetElementById(string id)
@@ -87,11 +96,11 @@ namespace Mono.WebKit
         {
             if (script == "eval ('submit()');" && target.TagName == "FORM")
             {
-                browser.Submit(target);
+                Submit(target);
             }
             else if (script == "eval ('click()');" && target.TagName == "INPUT" && target.GetAttribute("type") == "submit")
             {
-                browser.Submit(target.Form);
+                Submit(target.Form);
             }
             else
             {
@@ -152,11 +161,6 @@ namespace Mono.WebKit
         {
             return attributes.TryGetValue(name, out string value) ? value : null;
         }
-
-        /// <summary>The URL of the element's page.</summary>
-        internal string Url => page.Url;
-        /// <summary>The named fields of this form, in page order.</summary>
-        internal IEnumerable<Element> Fields() => page.FieldsOf(this);
 
         public IElementCollection All => throw new NotImplementedException();
         public IElementCollection Children => throw new NotImplementedException();

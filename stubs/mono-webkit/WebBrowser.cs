@@ -6,7 +6,6 @@
 // page keeps the URL that was asked for.
 using System;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Text;
 using System.Windows.Forms;
@@ -57,16 +56,10 @@ namespace Mono.WebKit
             }
         }
 
-        /// <summary>
-        /// Posts the named fields of a form, urlencoded UTF-8, to its action; the answer becomes the
-        /// open page.
-        /// </summary>
-        internal void Submit(Element form)
+        /// <summary>Posts a urlencoded UTF-8 body; the answer becomes the open page.</summary>
+        internal void Post(string url, string body)
         {
-            string action = new Uri(new Uri(form.Url), form.GetAttribute("action") ?? "").ToString();
-            string body = string.Join("&", form.Fields().Select(field =>
-                Uri.EscapeDataString(field.GetAttribute("name")) + "=" + Uri.EscapeDataString(field.InnerText)));
-            Show(Fetch(action, body));
+            Show(Fetch(url, body));
         }
 
         private Document Fetch(string url, string body)

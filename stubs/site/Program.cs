@@ -45,7 +45,8 @@ namespace Site
             NameValueCollection form = HttpUtility.ParseQueryString(
                 new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd(), Encoding.UTF8);
             string path = request.Url.AbsolutePath;
-            string id = Html(request.QueryString["id"]);
+            string friend = request.QueryString["id"];
+            string id = Html(friend);
             if (path == "/login.pl" && request.HttpMethod == "POST")
             {
                 if (form["email"] != email || form["password"] != password)
@@ -69,7 +70,7 @@ namespace Site
             if (path == "/show_friend.pl")
             {
                 return Page("友人のページ", "<p id=\"friend\">" + id + "</p><ul>"
-                    + string.Concat(messages.Where(m => m[0] == request.QueryString["id"])
+                    + string.Concat(messages.Where(m => m[0] == friend)
                         .Select(m => "<li>" + Html(m[1]) + ": " + Html(m[2]) + "</li>")) + "</ul>");
             }
             if (path == "/send_message.pl" && request.HttpMethod == "GET")
@@ -91,8 +92,8 @@ namespace Site
             }
             if (path == "/send_message.pl" && form["step"] == "send")
             {
-                messages.Add(new[] { request.QueryString["id"], form["subject"], form["body"] });
-                Console.WriteLine("message to " + request.QueryString["id"] + "\t" + form["subject"] + "\t"
+                messages.Add(new[] { friend, form["subject"], form["body"] });
+                Console.WriteLine("message to " + friend + "\t" + form["subject"] + "\t"
                     + form["body"].Replace("\r", "").Replace("\n", "\\n"));
                 return Page("送信完了", "<p>" + id + " さんにメッセージを送信しました。</p>");
             }
