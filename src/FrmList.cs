@@ -641,9 +641,9 @@ namespace mixiRaku
         private void EntryAction()
         {
             listView.Items.Clear();
-            // With no Member yet, m_xNodeList.Item(0) would be null, so the new entry goes
-            // straight under the Members root.
-            if (document.SelectNodes("Members/Member").Count == 0)
+            // With no Member listed (none yet, or a search with no hits), m_xNodeList.Item(0)
+            // would be null, so the new entry goes straight under the Members root.
+            if (m_xNodeList.Count == 0)
             {
                 document.SelectSingleNode("Members").AppendChild(CreateElementMember());
             }
@@ -689,11 +689,14 @@ namespace mixiRaku
             // rows.
             int _iNodeNo = int.Parse(listView.SelectedItems[0].SubItems[0].Text);
             listView.Items.Clear();
+            // After a search the index is the filtered one; the relisted rows hold every member.
+            XmlNode _xNode = m_xNodeList.Item(_iNodeNo);
             m_xNodeList.Item(_iNodeNo).SelectSingleNode("Name").InnerText = TxtName.Text;
             m_xNodeList.Item(_iNodeNo).SelectSingleNode("Id").InnerText = TxtId.Text;
             m_xNodeList.Item(_iNodeNo).SelectSingleNode("Adrs").InnerText = TxtAdrs.Text;
             m_xNodeList.Item(_iNodeNo).SelectSingleNode("Auto").InnerText = CmbAuto.Text;
             GetXmlData4List();
+            _iNodeNo = _xNode.SelectNodes("preceding-sibling::Member").Count;
             listView.Items[_iNodeNo].Selected = true;
             listView.EnsureVisible(_iNodeNo);
             

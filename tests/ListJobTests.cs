@@ -58,6 +58,13 @@ namespace mixiRaku.Tests
                 Assert.Equal(new[] { "0|Jiro|23|Nara|○" }, d.Rows());
                 Assert.Equal("削除してもよろしいですか？", d.Shown[1]);
                 Assert.Equal("", d.Get<TextBox>("TxtName").Text);
+
+                // A search with no hits leaves no listed member to append beside.
+                d.Get<TextBox>("TxtSearch").Text = "Nobody";
+                d.Click("BtnSearchtoolStrip");
+                d.Type("Saburo", "44", "Nagoya", "×");
+                d.Click("BtnEntryToolStrip");
+                Assert.Equal(new[] { "0|Jiro|23|Nara|○", "1|Saburo|44|Nagoya|×" }, d.Rows());
             }
         }
 
