@@ -791,6 +791,8 @@ namespace mixiRaku
                 he.InnerText = info.pass;
 
                 webBrowser.Document.Forms[0].InvokeMember("submit");
+                // The next Navigate would cancel the login, so it waits until the login has loaded.
+                WaitForLoad();
             }
             // Opens the friend page for the ID currently shown in the input box, not for the
             // selected row.
@@ -801,6 +803,7 @@ namespace mixiRaku
         private void BtnSendMsgtoolStrip_Click(object sender, EventArgs e)
         {
             webBrowser.Navigate("https://mixi.jp/send_message.pl?id=" + TxtId.Text + "&mode=from_show_friend");
+            WaitForLoad();
             if (MessageBox.Show("メッセージをテンプレートに従って自動作成しますか？", "選択", MessageBoxButtons.YesNo,
                     MessageBoxIcon.Question) == DialogResult.Yes)
             {
@@ -814,13 +817,14 @@ namespace mixiRaku
                     her.InnerText = TxtMsg.Text;
                     //セットした件名と本文を送る。
                     webBrowser.Document.Forms[1].InvokeMember("submit");
+                    WaitForLoad();
                 }
 
                 if (MessageBox.Show("送信しますか？", "選択", MessageBoxButtons.YesNo,
                 MessageBoxIcon.Question) == DialogResult.Yes)
                 {
                     //送信のバナーをクリックすると、送信開始ボタンを送る。
-                    webBrowser.Document.GetElementById("yes").InvokeMember("click");
+                    webBrowser.Document.GetElementById("yes")?.InvokeMember("click");
                 }
             }
 
@@ -836,6 +840,7 @@ namespace mixiRaku
                 if (m_xNodeList.Item(i).SelectSingleNode("Auto").InnerText == "○")
                 {
                     webBrowser.Navigate("https://mixi.jp/send_message.pl?id=" + m_xNodeList.Item(i).SelectSingleNode("Id").InnerText + "&mode=from_show_friend");
+                    WaitForLoad();
                     if (MessageBox.Show("メッセージをテンプレートに従って自動作成しますか？", "選択", MessageBoxButtons.YesNo,
                             MessageBoxIcon.Question) == DialogResult.Yes)
                     {
@@ -849,13 +854,16 @@ namespace mixiRaku
                             her.InnerText = TxtMsg.Text;
                             //セットした件名と本文を送る。
                             webBrowser.Document.Forms[1].InvokeMember("submit");
+                            WaitForLoad();
                         }
 
                         if (MessageBox.Show("送信しますか？", "選択", MessageBoxButtons.YesNo,
                         MessageBoxIcon.Question) == DialogResult.Yes)
                         {
                             //送信のバナーをクリックすると、送信開始ボタンを送る。
-                            webBrowser.Document.GetElementById("yes").InvokeMember("click");
+                            webBrowser.Document.GetElementById("yes")?.InvokeMember("click");
+                            // The next member's Navigate would cancel the send, so it waits for it.
+                            WaitForLoad();
                         }
                         // Blocks the UI thread for 5 seconds after each confirmed compose, before
                         // moving to the next member.
@@ -870,6 +878,18 @@ namespace mixiRaku
 
 
 
+
+        /// <summary>
+        /// Pumps messages until the page that the browser is loading is Complete, as ユーザ閲覧 does
+        /// after Navigate, so that the next step finds the new page's elements.
+        /// </summary>
+        private void WaitForLoad()
+        {
+            do
+            {
+                Application.DoEvents();
+            } while (webBrowser.ReadyState != WebBrowserReadyState.Complete);
+        }
 
         private void InitalEntryControl()
         {

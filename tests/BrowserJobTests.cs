@@ -45,6 +45,7 @@ namespace mixiRaku.Tests
         {
             for (int i = 0; i < 200 && output.Count < expected + 1; i++)
             {
+                Application.DoEvents();
                 Thread.Sleep(50);
             }
             lock (output) return output.Skip(1).ToArray();
@@ -56,6 +57,10 @@ namespace mixiRaku.Tests
             File.Delete(d.Open(Members));
             d.Get<TextBox>("TxtId").Text = id;
             d.Click("BtnViewMsgtoolStrip");
+            while (d.Get<WebBrowser>("webBrowser").ReadyState != WebBrowserReadyState.Complete)
+            {
+                Application.DoEvents();
+            }
         }
 
         [Fact]
@@ -85,6 +90,13 @@ namespace mixiRaku.Tests
         {
             using (Driver d = new Driver("me@example.com", "secret"))
             {
+                // Before the login the site shows its login page, which has no message form and
+                // no "yes" button, so nothing is sent.
+                File.Delete(d.Open(Members));
+                d.Get<TextBox>("TxtId").Text = "33";
+                d.Answer(DialogResult.Yes, DialogResult.Yes);
+                d.Click("BtnSendMsgtoolStrip");
+
                 View(d, "33");
                 d.Get<TextBox>("TxtSubject").Text = "Hello";
                 d.Get<TextBox>("TxtMsg").Text = "How are you?";

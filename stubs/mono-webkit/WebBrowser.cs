@@ -1,7 +1,9 @@
 // A plain stand-in for the browser engine of Mono's WebBrowser control, which Debian's Mono lacks.
 // Mono loads it when MONO_BROWSER_ENGINE=webkit and mono-webkit.dll lies beside the program or in a
 // folder on MONO_PATH. It fetches pages over HTTP, keeps their elements and forms, posts forms and
-// shows the open page's text; it runs no script and lays out nothing. When STANDIN_SITE is set
+// shows the open page's text; it runs no script and lays out nothing. As an engine does, it starts
+// each load at once (Loading) and shows its page on a later turn of the message loop; a newer load
+// drops one that is still waiting, before its request goes out. When STANDIN_SITE is set
 // (http://127.0.0.1:PORT), every request goes to that origin with the same path and query, and the
 // page keeps the URL that was asked for.
 using System;
@@ -20,6 +22,7 @@ namespace Mono.WebKit
         private IntPtr handle;
         private Label view;
         private Document page;
+        private int loads;
 
         public bool Initialized { get; private set; }
         public IDocument Document => page;
@@ -41,7 +44,7 @@ namespace Mono.WebKit
 
         public void Go(string url)
         {
-            Show(Fetch(url, null));
+            Start(url, null);
         }
 
         /// <summary>
@@ -59,7 +62,20 @@ namespace Mono.WebKit
         /// <summary>Posts a urlencoded UTF-8 body; the answer becomes the open page.</summary>
         internal void Post(string url, string body)
         {
-            Show(Fetch(url, body));
+            Start(url, body);
+        }
+
+        private void Start(string url, string body)
+        {
+            int load = ++loads;
+            LoadStarted?.Invoke(this, new LoadStartedEventArgs(url, ""));
+            Control.FromHandle(handle).BeginInvoke((MethodInvoker)(() =>
+            {
+                if (load == loads)
+                {
+                    Show(Fetch(url, body));
+                }
+            }));
         }
 
         private Document Fetch(string url, string body)
@@ -88,7 +104,6 @@ namespace Mono.WebKit
         private void Show(Document document)
         {
             page = document;
-            LoadStarted?.Invoke(this, new LoadStartedEventArgs(page.Url, ""));
             LoadCommited?.Invoke(this, new LoadCommitedEventArgs(page.Url));
             if (view == null)
             {
