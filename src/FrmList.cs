@@ -775,10 +775,7 @@ namespace mixiRaku
             // The DOM is not ready right after Navigate. Pumping messages until the load is
             // Complete lets the login fields be found, but it also lets other UI events run in the
             // meantime.
-            do
-            {
-                Application.DoEvents();
-            } while (webBrowser.ReadyState != WebBrowserReadyState.Complete);
+            WaitForLoad();
             HtmlElement he = webBrowser.Document.GetElementById("email");
             // The email field only exists on the login page, so when it is missing the login step
             // is skipped.
@@ -880,8 +877,8 @@ namespace mixiRaku
 
 
         /// <summary>
-        /// Pumps messages until the page that the browser is loading is Complete, as ユーザ閲覧 does
-        /// after Navigate, so that the next step finds the new page's elements.
+        /// Pumps messages until the page that the browser is loading is Complete, so that the next
+        /// step finds the new page's elements.
         /// </summary>
         private void WaitForLoad()
         {
