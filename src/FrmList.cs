@@ -23,7 +23,7 @@ namespace mixiRaku
         private ToolStripButton BtnUpdateToolStrip;
         private Label LblName;
         private TextBox TxtName;
-        private Label LblAdrs;
+        private Label LblId;
         private TextBox TxtId;
         private ToolStripButton BtnDeletetoolStrip;
         private string m_sFilePath = "";
@@ -80,7 +80,7 @@ namespace mixiRaku
             this.BtnAllSendtoolStrip = new System.Windows.Forms.ToolStripButton();
             this.LblName = new System.Windows.Forms.Label();
             this.TxtName = new System.Windows.Forms.TextBox();
-            this.LblAdrs = new System.Windows.Forms.Label();
+            this.LblId = new System.Windows.Forms.Label();
             this.TxtId = new System.Windows.Forms.TextBox();
             this.groupBox1 = new System.Windows.Forms.GroupBox();
             this.CmbAuto = new System.Windows.Forms.ComboBox();
@@ -257,15 +257,15 @@ namespace mixiRaku
             this.TxtName.Size = new System.Drawing.Size(128, 19);
             this.TxtName.TabIndex = 2;
             // 
-            // LblAdrs
+            // LblId
             // 
-            this.LblAdrs.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
-            this.LblAdrs.Location = new System.Drawing.Point(13, 43);
-            this.LblAdrs.Name = "LblAdrs";
-            this.LblAdrs.Size = new System.Drawing.Size(63, 18);
-            this.LblAdrs.TabIndex = 3;
-            this.LblAdrs.Text = "ID";
-            this.LblAdrs.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            this.LblId.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
+            this.LblId.Location = new System.Drawing.Point(13, 43);
+            this.LblId.Name = "LblId";
+            this.LblId.Size = new System.Drawing.Size(63, 18);
+            this.LblId.TabIndex = 3;
+            this.LblId.Text = "ID";
+            this.LblId.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             // 
             // TxtId
             // 
@@ -282,7 +282,7 @@ namespace mixiRaku
             this.groupBox1.Controls.Add(this.TxtName);
             this.groupBox1.Controls.Add(this.label2);
             this.groupBox1.Controls.Add(this.label1);
-            this.groupBox1.Controls.Add(this.LblAdrs);
+            this.groupBox1.Controls.Add(this.LblId);
             this.groupBox1.Controls.Add(this.LblName);
             this.groupBox1.Location = new System.Drawing.Point(12, 111);
             this.groupBox1.Name = "groupBox1";
