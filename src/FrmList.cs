@@ -656,7 +656,7 @@ namespace mixiRaku
 
         private XmlElement CreateElementMember()
         {
-            XmlElement elementCusomer = document.CreateElement("Member");
+            XmlElement elementMember = document.CreateElement("Member");
             XmlElement elementName = document.CreateElement("Name");
             XmlElement elementId = document.CreateElement("Id");
             XmlElement elementAuto = document.CreateElement("Auto");
@@ -669,13 +669,13 @@ namespace mixiRaku
             elementId.AppendChild(idText);
             elementAuto.AppendChild(auto);
             elementAdrs.AppendChild(adrs);
-            elementCusomer.AppendChild(elementName);
-            elementCusomer.AppendChild(elementId);
+            elementMember.AppendChild(elementName);
+            elementMember.AppendChild(elementId);
             // Children are written in the order Name, Id, Adrs, Auto. Readers look them up by
             // name, so the order only affects the file layout.
-            elementCusomer.AppendChild(elementAdrs);
-            elementCusomer.AppendChild(elementAuto);
-            return elementCusomer;
+            elementMember.AppendChild(elementAdrs);
+            elementMember.AppendChild(elementAuto);
+            return elementMember;
         }
 
         private void UpdateAction()
