@@ -721,7 +721,7 @@ namespace mixiRaku
             m_xNodeList.Item(0).ParentNode.RemoveChild(m_xNodeList.Item(_iNodeNo));
             // Clears the input boxes so the deleted entry's values are not left there to be
             // re-registered by accident.
-            InitalEntryControl();
+            InitialEntryControl();
             GetXmlData4List();
         }
 
@@ -888,7 +888,7 @@ namespace mixiRaku
             } while (webBrowser.ReadyState != WebBrowserReadyState.Complete);
         }
 
-        private void InitalEntryControl()
+        private void InitialEntryControl()
         {
             TxtName.Text = "";
             TxtId.Text = "";
