@@ -508,8 +508,7 @@ namespace mixiRaku
                 return;
             }
 
-            ListViewItem item = new ListViewItem();
-            item = listView.SelectedItems[0];
+            ListViewItem item = listView.SelectedItems[0];
             // The sub-item indices follow the column order set up in InitialListView.
             TxtName.Text = item.SubItems[1].Text;
             TxtId.Text = item.SubItems[2].Text;
